@@ -6,7 +6,7 @@ public class AdController : MonoBehaviour
 {
 	private string configText = "_||MYVER:1.2||PROMO:0||SPLIT:0||OPGAM:0||MAINM:1APPLV1||BETLV:2CHART1,RVMOB2||INGAM:2CHART1,RVMOB2||GAMOV:0||";
 	public float myVersion = 1.0f;
-	private string configFileUrl = "http://adconfig.example/progs/adcontroller/";
+	public string configFileUrl = "http://adconfig.example/progs/adcontroller/";
 	public string gameName = "";
 	public bool masterEnable = true;
 	public bool splitTestEnable = false;
