@@ -71,8 +71,9 @@ public static class Scenes
 		game.ThemeSelectMenu.SetActive(false);
 
 		game.LevelSelectFon = new GameObject("LevelSelectFon");
-		Anchor(Make("Back", game.LevelSelectFon), UI_Element._Anchor._Bottom_Left, 10, new Vector2());
-		GameObject.Find("Back").transform.localScale = new Vector3(2, 1, 1);
+		GameObject back = Make("Back", game.LevelSelectFon);
+		back.transform.localScale = new Vector3(2, 1, 1);
+		Anchor(back, UI_Element._Anchor._Bottom_Left, 10, new Vector2());
 		game.LevelSelectFon.SetActive(false);
 		game.Loadingplane = new GameObject("Loadingplane").transform;
 		game.Loadingplane.gameObject.SetActive(false);
@@ -114,7 +115,9 @@ public static class Scenes
 	{
 		foreach (GameObject g in GameObject.scene.Where(g => g.activeInHierarchy && started.Add(g)).ToArray())
 			g.SendMessage("Start", null, SendMessageOptions.DontRequireReceiver);
-		foreach (GameObject g in GameObject.scene.Where(g => update && g.activeInHierarchy).ToArray())
+		if (!update)
+			return;
+		foreach (GameObject g in GameObject.scene.Where(g => g.activeInHierarchy).ToArray())
 			g.SendMessage("Update", null, SendMessageOptions.DontRequireReceiver);
 	}
 

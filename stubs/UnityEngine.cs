@@ -99,8 +99,11 @@ namespace UnityEngine
 					prefs = new Dictionary<string, string>();
 					if (System.IO.File.Exists(File))
 						foreach (string line in System.IO.File.ReadAllLines(File))
-							if (line.Contains('='))
-								prefs[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1).Replace("\\n", "\n");
+						{
+							string[] pair = line.Split('=', 2);
+							if (pair.Length == 2)
+								prefs[pair[0]] = pair[1].Replace("\\n", "\n");
+						}
 				}
 				return prefs;
 			}

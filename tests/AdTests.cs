@@ -74,8 +74,9 @@ public class AdTests : SceneTest, IDisposable
 	// The messages the ad networks got since the last call.
 	static string Networks()
 	{
-		string got = string.Join(",", new[] { "tsChartBoost", "tsAppLovin", "tsRevMob", "tsAdMob" }.SelectMany(n => GameObject.Find(n).GetComponent<AdNetworkStandIn>().received));
-		foreach (AdNetworkStandIn network in GameObject.scene.Select(g => g.GetComponent<AdNetworkStandIn>()).Where(n => n != null))
+		AdNetworkStandIn[] networks = new[] { "tsChartBoost", "tsAppLovin", "tsRevMob", "tsAdMob" }.Select(n => GameObject.Find(n).GetComponent<AdNetworkStandIn>()).ToArray();
+		string got = string.Join(",", networks.SelectMany(n => n.received));
+		foreach (AdNetworkStandIn network in networks)
 			network.received.Clear();
 		return got;
 	}
