@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -278,12 +279,13 @@ namespace UnityEngine
 	{
 		public static void print(object message) { Debug.Log(message); }
 
-		// Runs the routine to its end at once: a wait moves the clock on, a nested routine runs in turn.
+		// Runs the routine to its end at once: a wait moves the clock on (passes in real time while a
+		// download is under way), a nested routine runs in turn.
 		public void StartCoroutine(IEnumerator routine)
 		{
 			while (routine.MoveNext())
 			{
-				if (routine.Current is WaitForSeconds)
+				if (routine.Current is WaitForSeconds && !WWW.Await(((WaitForSeconds)routine.Current).seconds))
 					Time.Advance(((WaitForSeconds)routine.Current).seconds);
 				else if (routine.Current is IEnumerator)
 					StartCoroutine((IEnumerator)routine.Current);
@@ -308,41 +310,71 @@ namespace UnityEngine
 		public byte[] EncodeToPNG() { return bytes; }
 	}
 
-	// Fetches the url at once, in the constructor.
+	// A real HTTP fetch, run in the background as the engine does: nothing can be read before isDone.
 	public class WWW
 	{
-		public bool isDone;
-		public string error, text;
+		static List<Task> fetching = new List<Task>();
+		Task fetch;
+		string failure, body;
 		byte[] bytes = new byte[0];
 
 		public WWW(string url)
 		{
-			try
+			fetch = Task.Run(() =>
 			{
-				using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+				try
 				{
-					HttpResponseMessage response = client.GetAsync(url).Result;
-					bytes = response.Content.ReadAsByteArrayAsync().Result;
-					text = System.Text.Encoding.UTF8.GetString(bytes);
-					if (!response.IsSuccessStatusCode)
-						error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					using (HttpClient client = new HttpClient())
+					{
+						HttpResponseMessage response = client.GetAsync(url).Result;
+						bytes = response.Content.ReadAsByteArrayAsync().Result;
+						body = System.Text.Encoding.UTF8.GetString(bytes);
+						if (!response.IsSuccessStatusCode)
+							failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+					}
 				}
-			}
-			catch (Exception e)
-			{
-				error = e.GetBaseException().Message;
-			}
-			isDone = true;
+				catch (Exception e)
+				{
+					failure = e.GetBaseException().Message;
+				}
+			});
+			lock (fetching)
+				fetching.Add(fetch);
 		}
+
+		public bool isDone { get { return fetch.IsCompleted; } }
+		public string error { get { return isDone ? failure : null; } }
+		public string text { get { Done(); return body; } }
 
 		public Texture2D texture
 		{
 			get
 			{
+				Done();
 				Texture2D t = new Texture2D(1, 1, TextureFormat.RGB24, false);
 				t.LoadImage(bytes);
 				return t;
 			}
+		}
+
+		void Done()
+		{
+			if (!isDone)
+				throw new InvalidOperationException("WWW: the download is not done yet");
+		}
+
+		// A coroutine's wait while a fetch is under way passes in real time, up to the fetch's end.
+		internal static bool Await(float seconds)
+		{
+			Task[] open;
+			lock (fetching)
+			{
+				fetching.RemoveAll(t => t.IsCompleted);
+				open = fetching.ToArray();
+			}
+			if (open.Length > 0)
+				Task.WaitAny(open, TimeSpan.FromSeconds(seconds));
+			return open.Length > 0;
 		}
 	}
 }

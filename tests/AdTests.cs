@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 // An HttpListener on 127.0.0.1 stands for the config server: GAMENAME.txt gives config, any other path
-// the picture (404 when null).
+// the picture (404 when null). While answer is reset it stays silent, and the clock moves past 15 s.
 public class AdTests : SceneTest, IDisposable
 {
 	const string BuiltIn = "_||MYVER:1.2||PROMO:0||SPLIT:0||OPGAM:0||MAINM:1APPLV1||BETLV:2CHART1,RVMOB2||INGAM:2CHART1,RVMOB2||GAMOV:0||";
@@ -18,6 +18,7 @@ public class AdTests : SceneTest, IDisposable
 	string config;
 	byte[] picture = { 1, 2, 3, 4, 5 };
 	int pictureFetches;
+	ManualResetEventSlim answer = new ManualResetEventSlim(true);
 
 	public AdTests()
 	{
@@ -31,6 +32,9 @@ public class AdTests : SceneTest, IDisposable
 				while (true)
 				{
 					HttpListenerContext c = server.GetContext();
+					if (!answer.IsSet)
+						Time.Advance(16);
+					answer.Wait();
 					byte[] body = c.Request.Url.AbsolutePath.EndsWith(".txt") ? Encoding.UTF8.GetBytes(config ?? "") : picture;
 					if (!c.Request.Url.AbsolutePath.EndsWith(".txt"))
 						pictureFetches++;
@@ -120,6 +124,12 @@ public class AdTests : SceneTest, IDisposable
 			Assert.False(PlayerPrefs.HasKey("configText"));
 			Assert.False(controller.masterEnable);
 		}
+
+		Fresh();
+		answer.Reset();
+		Start();
+		answer.Set();
+		Assert.Equal(new[] { "APPLV" }, controller.adMainMenuAdNetwork);
 	}
 
 	[Fact]

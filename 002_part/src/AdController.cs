@@ -150,7 +150,7 @@ public class AdController : MonoBehaviour
 			adMyPromoDisplayedNumTimes = PlayerPrefs.GetInt("adMyPromoDisplayedNumTimes");
 		
 		var url = configFileUrl + gameName + ".txt";
-		url = url + "?platform=android&ver=" + myVersion;
+		url = url + "?platform=android&ver=" + myVersion.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
 		var www = new WWW(url);
 		var downloadStartTime = Time.realtimeSinceStartup;
@@ -168,6 +168,8 @@ public class AdController : MonoBehaviour
 		// if there's an error, show it
 		if (!string.IsNullOrEmpty (www.error))
 			myDebug("AdController www error: " + www.error);
+		else if (!www.isDone)
+			myDebug("AdController www timeout");
 		else if (www.text != null) // no error, display text
 		{
 			myDebug("Server response: " + www.text);
@@ -871,8 +873,8 @@ public class AdController : MonoBehaviour
 		 		yield return new WaitForSeconds (.2f);
 			}
 			
-			// if there's an error, show it
-			if (!string.IsNullOrEmpty (www.error)) {
+			// if there's an error or a timeout, show it
+			if (!www.isDone || !string.IsNullOrEmpty (www.error)) {
 				myDebug("AdController Texture www error: " + www.error);
 				adMyPromoStatus = "failed";
 				yield break;
@@ -883,7 +885,7 @@ public class AdController : MonoBehaviour
 			adMyPromoStatus = "ready";
 			
 			//save it
-			byte[] bytes = www.texture.EncodeToPNG();
+			byte[] bytes = myTexture.EncodeToPNG();
 			
 			fs = new System.IO.FileStream(pathToPromoImage, System.IO.FileMode.Create);
 			fs.Write(bytes, 0, bytes.Length);
