@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using System.Runtime;
         
 public class StartGame : MonoBehaviour {
 	public Transform LevelButtonPrefab;
@@ -22,14 +21,14 @@ public class StartGame : MonoBehaviour {
 	int Level;
 	int BonusLevel;
 	public GameObject ExitButton;
-	float ButtonHiehgt = 128;
+	float ButtonHeight = 128;
 	float ButtonWidth = 128;
 	float Delta_X;
 	float Delta_Y;
 	float ScreenWidth;
 	float ScreenHeight;
 	int Rows;
-	int Colums;
+	int Columns;
 	bool Horror=false;
 	static Dictionary<string, int> n;
 	Dictionary<string, int> LevList = new Dictionary<string, int>();
@@ -71,7 +70,7 @@ public class StartGame : MonoBehaviour {
 		// Five buttons per row leave six equal gaps. For example, with a 1024-wide screen: (1024 -
 		// 640) / 6 = 64.
 		Delta_X = (ScreenWidth - ButtonWidth * 5) / 6;		
-		Delta_Y = (ScreenHeight - ButtonHiehgt * 5) / 6;
+		Delta_Y = (ScreenHeight - ButtonHeight * 5) / 6;
 
 		// The "new" corner badge shows once Prison is reachable (flag set, or level 14 or 20
 		// reached) and stays until "PrisonIsNotNew" is stored.
@@ -107,16 +106,16 @@ public class StartGame : MonoBehaviour {
 		Levels.SetActive (false);
 		GameObject.Find ("tsFacebook").SendMessage ("showHideSocial", false, SendMessageOptions.DontRequireReceiver);
 
-		// Colums and Rows carry across iterations and must start at 0; they are reset only at the
+		// Columns and Rows carry across iterations and must start at 0; they are reset only at the
 		// end of this method.
 		for (int i=0;i<levID;i++)
 		{
 
-				Colums ++;
-				if (Colums > 5)
+				Columns ++;
+				if (Columns > 5)
 				{
 					Rows ++;
-					Colums = 1;
+					Columns = 1;
 				}
 		
 			// LastOpenedLevel is relative to the theme, so slots below LastOpenedLevel - 1 are
@@ -126,9 +125,7 @@ public class StartGame : MonoBehaviour {
 				if (!BreackLevels)
 				{
 				Buttons[i]=(Transform)Instantiate(LevelButtonPrefab, Vector3.zero, Quaternion.identity);
-				Transform t = Buttons[i].FindChild("Text");
-				TextMesh text= t.GetComponent<TextMesh>();
-				text.text = ((int)(i+1)).ToString();
+				Buttons[i].FindChild("Text").GetComponent<TextMesh>().text = (i+1).ToString();
 				}
 				else {
 					// When the "BreackLevels" key exists, slot 2 is always locked, even if
@@ -138,9 +135,7 @@ public class StartGame : MonoBehaviour {
 					else
 				{
 					Buttons[i]=(Transform)Instantiate(LevelButtonPrefab, Vector3.zero, Quaternion.identity);
-					Transform t = Buttons[i].FindChild("Text");
-					TextMesh text= t.GetComponent<TextMesh>();
-					text.text = ((int)(i+1)).ToString();
+					Buttons[i].FindChild("Text").GetComponent<TextMesh>().text = (i+1).ToString();
 
 				}
 						}
@@ -153,9 +148,7 @@ public class StartGame : MonoBehaviour {
 				if (BonusLevel - 13 == i && Horror)
 				{								
 				Buttons[i]=(Transform)Instantiate(LevelButtonPrefab, Vector3.zero, Quaternion.identity);
-				Transform t = Buttons[i].FindChild("Text");
-				TextMesh text= t.GetComponent<TextMesh>();
-				text.text = ((int)(i+1)).ToString();
+				Buttons[i].FindChild("Text").GetComponent<TextMesh>().text = (i+1).ToString();
 				}	
 				else  Buttons[i]=(Transform)Instantiate(LockLevelButtonPrefab, Vector3.zero, Quaternion.identity);
 			}
@@ -163,11 +156,11 @@ public class StartGame : MonoBehaviour {
 			Buttons[i].eulerAngles += new Vector3(0,180,0);
 			Buttons[i].name = "Level" + (i+1);
 			// The button scale follows screen height relative to a 768 reference, so on a
-			// 1536-high screen r is 2.
-			float r = GUISettings.MyScreen.y / 768;
-			Buttons[i].localScale = new Vector3(r,r,r);
-			Buttons[i].position = new Vector3(Colums * Delta_X + (Colums - 1) * ButtonWidth- ScreenWidth/2 + ButtonWidth/2,
-			                                  ScreenHeight/2 - ButtonHiehgt/2 - Delta_Y * (Rows + 1) - Rows * ButtonHiehgt - 125,
+			// 1536-high screen the scale is 2.
+			float scale = GUISettings.MyScreen.y / 768;
+			Buttons[i].localScale = new Vector3(scale,scale,scale);
+			Buttons[i].position = new Vector3(Columns * Delta_X + (Columns - 1) * ButtonWidth- ScreenWidth/2 + ButtonWidth/2,
+			                                  ScreenHeight/2 - ButtonHeight/2 - Delta_Y * (Rows + 1) - Rows * ButtonHeight - 125,
 			                                  10);
 			Buttons[i].parent = Levels.transform;
 			// The tap handler maps the button name back to its grid index through this table.
@@ -178,7 +171,7 @@ public class StartGame : MonoBehaviour {
 		Levels.SetActive (true);
 
 		MainMenu.SetActive(false);
-		Colums=0;
+		Columns=0;
 		Rows=0;
 	}
 
