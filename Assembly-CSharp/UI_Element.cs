@@ -18,12 +18,8 @@ public class UI_Element : MonoBehaviour {
 	public _Padding Padding;
 	public bool OnFBX;
 	public Vector2 Size;
-	float TextWidth, TextHeight;
+	float HalfWidth, HalfHeight;
 	float ScreenW, ScreenH;
-
-	public UI_Element()
-	{
-	}
 
 	void Start () 
 	{
@@ -31,13 +27,13 @@ public class UI_Element : MonoBehaviour {
 		{
 			// Without OnFBX, the half-size is scale * 10 / 2, which matches a 10-unit plane. For
 			// example, scale 2 gives a half-width of 10.
-			TextWidth = transform.localScale.x * 10/2;
-			TextHeight = transform.localScale.z* 10/2;
+			HalfWidth = transform.localScale.x * 10/2;
+			HalfHeight = transform.localScale.z* 10/2;
 		}
 		else
 		{
-			TextWidth = Size.x / 2;
-			TextHeight = Size.y / 2;
+			HalfWidth = Size.x / 2;
+			HalfHeight = Size.y / 2;
 		}
 
 		ScreenW = GUISettings.MyScreen.x;
@@ -59,32 +55,32 @@ public class UI_Element : MonoBehaviour {
 
 	void SetRight()
 	{
-		Vector3 m = transform.localPosition;
+		Vector3 position = transform.localPosition;
 		// The position is measured from the screen center, so the right edge is ScreenW/2 minus
 		// half-width and padding.
-		m.x = ScreenW / 2 - TextWidth -  Padding.Right;
+		position.x = ScreenW / 2 - HalfWidth -  Padding.Right;
 
-		transform.localPosition = m;
+		transform.localPosition = position;
 	}
 	void SetLeft()
 	{
-		Vector3 m = transform.localPosition;
-		m.x = -ScreenW / 2 + TextWidth + Padding.Left;
+		Vector3 position = transform.localPosition;
+		position.x = -ScreenW / 2 + HalfWidth + Padding.Left;
 		
-		transform.localPosition = m;
+		transform.localPosition = position;
 	}
 	void SetTop()
 	{
-		Vector3 m = transform.localPosition;
-		m.y = ScreenH / 2 - TextHeight - Padding.Top;
+		Vector3 position = transform.localPosition;
+		position.y = ScreenH / 2 - HalfHeight - Padding.Top;
 		
-		transform.localPosition = m;
+		transform.localPosition = position;
 	}
 	void SetBottom()
 	{
-		Vector3 m = transform.localPosition;
-		m.y = -ScreenH / 2  + TextHeight + Padding.Bottom;
+		Vector3 position = transform.localPosition;
+		position.y = -ScreenH / 2  + HalfHeight + Padding.Bottom;
 		
-		transform.localPosition = m;
+		transform.localPosition = position;
 	}
 }
