@@ -95,7 +95,7 @@ public class AdController : MonoBehaviour
 		
 		bool saveConfig = false;
 		int i = 0, j = 0;
-		string alsPart = null;
+		string configPart = null;
 		float ver;
 		
 		tsChartBoost = GameObject.Find("tsChartBoost");
@@ -114,13 +114,13 @@ public class AdController : MonoBehaviour
 		
 		if (PlayerPrefs.HasKey("configText"))
 		{
-			alsPart = PlayerPrefs.GetString("configText");
-			ver = getVersion(alsPart);
+			configPart = PlayerPrefs.GetString("configText");
+			ver = getVersion(configPart);
 			if (ver > 0)
 			{
 				if (ver > myVersion)
 				{	// da overstyres den versjonen med denne
-					configText = alsPart;
+					configText = configPart;
 					myVersion = ver;
 					myDebug("configText: lagret versjon er nyere enn default, oppdaterer configText");
 				}
@@ -199,52 +199,52 @@ public class AdController : MonoBehaviour
 			{
 				adMyPromoActive = true;
 				j = configText.IndexOf("||", i+8);
-				alsPart = configText.Substring(i+8, j-(i+8))+"|";
+				configPart = configText.Substring(i+8, j-(i+8))+"|";
 				
-				i = alsPart.IndexOf("PR_IMG0:");
-				j = alsPart.IndexOf("|", i+8);
-				adMyPromoImgUrl = alsPart.Substring(i+8, j-(i+8));
+				i = configPart.IndexOf("PR_IMG0:");
+				j = configPart.IndexOf("|", i+8);
+				adMyPromoImgUrl = configPart.Substring(i+8, j-(i+8));
 				
-				i = alsPart.IndexOf("PR_TXTH:");
+				i = configPart.IndexOf("PR_TXTH:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoHeader = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoHeader = configPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = alsPart.IndexOf("PR_TXTB:");
+				i = configPart.IndexOf("PR_TXTB:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoBody = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoBody = configPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = alsPart.IndexOf("PR_TXTD:");
+				i = configPart.IndexOf("PR_TXTD:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoButtonDownload = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoButtonDownload = configPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = alsPart.IndexOf("PR_TXTN:");
+				i = configPart.IndexOf("PR_TXTN:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoButtonCancel = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoButtonCancel = configPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = alsPart.IndexOf("PR_LNKI:");
+				i = configPart.IndexOf("PR_LNKI:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoItunesID = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoItunesID = configPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = alsPart.IndexOf("PR_LNKA:");
+				i = configPart.IndexOf("PR_LNKA:");
 				if (i != -1)
 				{
-					j = alsPart.IndexOf("|", i+8);
-					adMyPromoAndroidID = alsPart.Substring(i+8, j-(i+8));
+					j = configPart.IndexOf("|", i+8);
+					adMyPromoAndroidID = configPart.Substring(i+8, j-(i+8));
 				}
 			}
 		}
@@ -265,14 +265,14 @@ public class AdController : MonoBehaviour
 			adOpenGameShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			alsPart = configText.Substring(i, j-i);
-			string[] alsPart2 = alsPart.Split(","[0]);
-			adOpenGameAdNetwork = new string[alsPart2.Length];
-			adOpenGameWeight = new int[alsPart2.Length];
-			for (j = 0; j < alsPart2.Length; j++)
+			configPart = configText.Substring(i, j-i);
+			string[] networkEntries = configPart.Split(',');
+			adOpenGameAdNetwork = new string[networkEntries.Length];
+			adOpenGameWeight = new int[networkEntries.Length];
+			for (j = 0; j < networkEntries.Length; j++)
 			{
-				adOpenGameAdNetwork[j] = alsPart2[j].Substring(0, 5);
-				adOpenGameWeight[j] = System.Int32.Parse (alsPart2[j].Substring(5, 1));
+				adOpenGameAdNetwork[j] = networkEntries[j].Substring(0, 5);
+				adOpenGameWeight[j] = System.Int32.Parse (networkEntries[j].Substring(5, 1));
 			}
 		}
 		else
@@ -286,14 +286,14 @@ public class AdController : MonoBehaviour
 			adMainMenuShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			alsPart = configText.Substring(i, j-i);
-			string[] alsPart2 = alsPart.Split(","[0]);
-			adMainMenuAdNetwork = new string[alsPart2.Length];
-			adMainMenuWeight = new int[alsPart2.Length];
-			for (j = 0; j < alsPart2.Length; j++)
+			configPart = configText.Substring(i, j-i);
+			string[] networkEntries = configPart.Split(',');
+			adMainMenuAdNetwork = new string[networkEntries.Length];
+			adMainMenuWeight = new int[networkEntries.Length];
+			for (j = 0; j < networkEntries.Length; j++)
 			{
-				adMainMenuAdNetwork[j] = alsPart2[j].Substring(0, 5);
-				adMainMenuWeight[j] = System.Int32.Parse (alsPart2[j].Substring(5, 1));
+				adMainMenuAdNetwork[j] = networkEntries[j].Substring(0, 5);
+				adMainMenuWeight[j] = System.Int32.Parse (networkEntries[j].Substring(5, 1));
 			}
 		}
 		else
@@ -307,14 +307,14 @@ public class AdController : MonoBehaviour
 			adBetweenLevelsShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			alsPart = configText.Substring(i, j-i);
-			string[] alsPart2 = alsPart.Split(","[0]);
-			adBetweenLevelsAdNetwork = new string[alsPart2.Length];
-			adBetweenLevelsWeight = new int[alsPart2.Length];
-			for (j = 0; j < alsPart2.Length; j++)
+			configPart = configText.Substring(i, j-i);
+			string[] networkEntries = configPart.Split(',');
+			adBetweenLevelsAdNetwork = new string[networkEntries.Length];
+			adBetweenLevelsWeight = new int[networkEntries.Length];
+			for (j = 0; j < networkEntries.Length; j++)
 			{
-				adBetweenLevelsAdNetwork[j] = alsPart2[j].Substring(0, 5);
-				adBetweenLevelsWeight[j] = System.Int32.Parse (alsPart2[j].Substring(5, 1));
+				adBetweenLevelsAdNetwork[j] = networkEntries[j].Substring(0, 5);
+				adBetweenLevelsWeight[j] = System.Int32.Parse (networkEntries[j].Substring(5, 1));
 			}
 		}
 		else
@@ -328,14 +328,14 @@ public class AdController : MonoBehaviour
 			adInGameShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			alsPart = configText.Substring(i, j-i);
-			string[] alsPart2 = alsPart.Split(","[0]);
-			adInGameAdNetwork = new string[alsPart2.Length];
-			adInGameWeight = new int[alsPart2.Length];
-			for (j = 0; j < alsPart2.Length; j++)
+			configPart = configText.Substring(i, j-i);
+			string[] networkEntries = configPart.Split(',');
+			adInGameAdNetwork = new string[networkEntries.Length];
+			adInGameWeight = new int[networkEntries.Length];
+			for (j = 0; j < networkEntries.Length; j++)
 			{
-				adInGameAdNetwork[j] = alsPart2[j].Substring(0, 5);
-				adInGameWeight[j] = System.Int32.Parse (alsPart2[j].Substring(5, 1));
+				adInGameAdNetwork[j] = networkEntries[j].Substring(0, 5);
+				adInGameWeight[j] = System.Int32.Parse (networkEntries[j].Substring(5, 1));
 			}
 		}
 		else
@@ -349,14 +349,14 @@ public class AdController : MonoBehaviour
 			adGameOverShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			alsPart = configText.Substring(i, j-i);
-			string[] alsPart2 = alsPart.Split(","[0]);
-			adGameOverAdNetwork = new string[alsPart2.Length];
-			adGameOverWeight = new int[alsPart2.Length];
-			for (j = 0; j < alsPart2.Length; j++)
+			configPart = configText.Substring(i, j-i);
+			string[] networkEntries = configPart.Split(',');
+			adGameOverAdNetwork = new string[networkEntries.Length];
+			adGameOverWeight = new int[networkEntries.Length];
+			for (j = 0; j < networkEntries.Length; j++)
 			{
-				adGameOverAdNetwork[j] = alsPart2[j].Substring(0, 5);
-				adGameOverWeight[j] = System.Int32.Parse (alsPart2[j].Substring(5, 1));
+				adGameOverAdNetwork[j] = networkEntries[j].Substring(0, 5);
+				adGameOverWeight[j] = System.Int32.Parse (networkEntries[j].Substring(5, 1));
 			}
 		}
 		else
@@ -401,9 +401,8 @@ public class AdController : MonoBehaviour
 				Debug.LogError("adMyPromoPanel: GameObject not found");
 			else
 			{
-				i = j = -5000;
 				Vector3 myPlace = adMyPromoPanel.transform.localPosition;
-				myPlace.y = j;
+				myPlace.y = -5000;
 				adMyPromoPanel.transform.localPosition = myPlace;
 				
 				StartCoroutine(showPromo());
@@ -438,37 +437,32 @@ public class AdController : MonoBehaviour
 				adMyPromoDisplayedNumTimes++;
 				PlayerPrefs.SetInt("adMyPromoDisplayedNumTimes", adMyPromoDisplayedNumTimes);
 				PlayerPrefs.Save();
-				int i = 0, j = 0;
 				Vector3 myPlace = adMyPromoPanel.transform.localPosition;
 				myPlace.y = 0;
 				adMyPromoPanel.transform.localPosition = myPlace;
 				promoExternalFunc(true);
 				
-				GameObject myObj = null;
-				myObj = GameObject.Find("AdC_Panel-Promo/Offset/Header");
+				GameObject myObj = GameObject.Find("AdC_Panel-Promo/Offset/Header");
 				myObj.transform.localScale = new Vector3(50,1,1);
 				iTween.ScaleTo(myObj, iTween.Hash("scale", Vector3.one, "easetype", "easeOutCubic", "time", 0.6f));
 				yield return new WaitForSeconds(0.6f);
 				
 				myObj = GameObject.Find("AdC_Panel-Promo/Offset/Image");
-				i = j = 0;
 				myPlace = myObj.transform.localPosition;
-				myPlace.y = j;
+				myPlace.y = 0;
 				myObj.transform.localPosition = myPlace;
 				myObj.transform.localScale = new Vector3(5,5,1);
 				iTween.ScaleTo(myObj, iTween.Hash("scale", Vector3.one, "easetype", "easeinQuad", "time", 0.4f));
 				yield return new WaitForSeconds(0.4f);
 				
 				myObj = GameObject.Find("AdC_Panel-Promo/Offset/Buttons");
-				i = j = 0;
 				myPlace = myObj.transform.localPosition;
-				myPlace.y = j;
+				myPlace.y = 0;
 				myObj.transform.localPosition = myPlace;
 				
 				myObj = GameObject.Find("AdC_Panel-Promo/Offset/Description");
-				i = j = 0;
 				myPlace = myObj.transform.localPosition;
-				myPlace.y = j;
+				myPlace.y = 0;
 				myObj.transform.localPosition = myPlace;
 			}
 		}
@@ -637,17 +631,17 @@ public class AdController : MonoBehaviour
 	public virtual void openAd(string adPlacement)
 	{
 		int j = 0;
-		float ttest = 0;
+		float splitTestValue = 0;
 		
 		if (splitTestEnable)
 		{
 			if (splitTestType == 1)
-				ttest = PlayerPrefs.GetFloat("splitTest");
+				splitTestValue = PlayerPrefs.GetFloat("splitTest");
 			if (splitTestType == 2)
-				ttest = Random.value;
+				splitTestValue = Random.value;
 		}
 		
-		j = (int)Mathf.Floor(ttest*adNetwork.Length);
+		j = (int)Mathf.Floor(splitTestValue*adNetwork.Length);
 		bool adReady = false;
 		for (int i = 0; i < adNetwork.Length; i++)
 		{
@@ -829,9 +823,8 @@ public class AdController : MonoBehaviour
 		bool textureLoaded = false;
 		
 		GameObject myObj = GameObject.Find ("AdC_Panel-Promo/Offset/Image/Texture");
-		UITexture nguiTexture = null;
 		Texture2D myTexture = new Texture2D(1, 1, TextureFormat.RGB24, false);
-		nguiTexture = myObj.GetComponent("UITexture") as UITexture;
+		UITexture nguiTexture = myObj.GetComponent("UITexture") as UITexture;
 		
 		System.IO.FileStream fs = null;
 		if (adMyPromoDisplayedNumTimes > 0 && System.IO.File.Exists(pathToPromoImage) && PlayerPrefs.HasKey("ppb"))
@@ -841,8 +834,7 @@ public class AdController : MonoBehaviour
 			if (fs.Length == PlayerPrefs.GetInt("ppb"))
 			{
 				byte[] result = new byte[fs.Length];
-				int length = (int)fs.Length;
-				fs.Read(result, 0, length);
+				fs.Read(result, 0, result.Length);
 				fs.Close();
 				
 				myTexture.LoadImage(result);
@@ -857,8 +849,7 @@ public class AdController : MonoBehaviour
 		
 		if (textureLoaded == false)
 		{
-			string url = adMyPromoImgUrl;
-			WWW www = new WWW(url);
+			WWW www = new WWW(adMyPromoImgUrl);
 			
 			var downloadStartTime = Time.realtimeSinceStartup;
 			var downloadTimeoutSec = 300.0f;
@@ -937,20 +928,14 @@ public class AdController : MonoBehaviour
 		
 		if (gameName == "AdController")
 		{
-			UILabel top_label = null;
-			GameObject lg = null;
-			lg = GameObject.Find("LabelDebug");
-			top_label = lg.GetComponent("UILabel") as UILabel;
-			top_label.text += (txt + "\n");
+			UILabel label = GameObject.Find("LabelDebug").GetComponent("UILabel") as UILabel;
+			label.text += (txt + "\n");
 		}
 	}
 
 	public virtual void setLabelText(string objectName, string myText)
 	{
-		UILabel top_label = null;
-		GameObject lg = null;
-		lg = GameObject.Find(objectName);
-		top_label = lg.GetComponent("UILabel") as UILabel;
-		top_label.text = myText;
+		UILabel label = GameObject.Find(objectName).GetComponent("UILabel") as UILabel;
+		label.text = myText;
 	}
 }
