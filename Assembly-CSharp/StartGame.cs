@@ -99,7 +99,7 @@ public class StartGame : MonoBehaviour {
 		GameObject.Find ("tsFacebook").SendMessage ("showHideSocial", true, SendMessageOptions.DontRequireReceiver);
 	}
 
-	void LevelSelect(int levID)
+	void LevelSelect(int levelCount)
 	{
 		ThemeSelectMenu.SetActive (false);
 		LevelSelectFon.SetActive (true);
@@ -108,7 +108,7 @@ public class StartGame : MonoBehaviour {
 
 		// Columns and Rows carry across iterations and must start at 0; they are reset only at the
 		// end of this method.
-		for (int i=0;i<levID;i++)
+		for (int i=0;i<levelCount;i++)
 		{
 
 				Columns ++;
