@@ -95,7 +95,7 @@ public class AdController : MonoBehaviour
 		
 		bool saveConfig = false;
 		int i = 0, j = 0;
-		string configPart = null;
+		string alsPart = null;
 		float ver;
 		
 		tsChartBoost = GameObject.Find("tsChartBoost");
@@ -114,13 +114,13 @@ public class AdController : MonoBehaviour
 		
 		if (PlayerPrefs.HasKey("configText"))
 		{
-			configPart = PlayerPrefs.GetString("configText");
-			ver = getVersion(configPart);
+			alsPart = PlayerPrefs.GetString("configText");
+			ver = getVersion(alsPart);
 			if (ver > 0)
 			{
 				if (ver > myVersion)
 				{	// da overstyres den versjonen med denne
-					configText = configPart;
+					configText = alsPart;
 					myVersion = ver;
 					myDebug("configText: lagret versjon er nyere enn default, oppdaterer configText");
 				}
@@ -199,52 +199,52 @@ public class AdController : MonoBehaviour
 			{
 				adMyPromoActive = true;
 				j = configText.IndexOf("||", i+8);
-				configPart = configText.Substring(i+8, j-(i+8))+"|";
+				alsPart = configText.Substring(i+8, j-(i+8))+"|";
 				
-				i = configPart.IndexOf("PR_IMG0:");
-				j = configPart.IndexOf("|", i+8);
-				adMyPromoImgUrl = configPart.Substring(i+8, j-(i+8));
+				i = alsPart.IndexOf("PR_IMG0:");
+				j = alsPart.IndexOf("|", i+8);
+				adMyPromoImgUrl = alsPart.Substring(i+8, j-(i+8));
 				
-				i = configPart.IndexOf("PR_TXTH:");
+				i = alsPart.IndexOf("PR_TXTH:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoHeader = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoHeader = alsPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = configPart.IndexOf("PR_TXTB:");
+				i = alsPart.IndexOf("PR_TXTB:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoBody = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoBody = alsPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = configPart.IndexOf("PR_TXTD:");
+				i = alsPart.IndexOf("PR_TXTD:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoButtonDownload = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoButtonDownload = alsPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = configPart.IndexOf("PR_TXTN:");
+				i = alsPart.IndexOf("PR_TXTN:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoButtonCancel = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoButtonCancel = alsPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = configPart.IndexOf("PR_LNKI:");
+				i = alsPart.IndexOf("PR_LNKI:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoItunesID = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoItunesID = alsPart.Substring(i+8, j-(i+8));
 				}
 				
-				i = configPart.IndexOf("PR_LNKA:");
+				i = alsPart.IndexOf("PR_LNKA:");
 				if (i != -1)
 				{
-					j = configPart.IndexOf("|", i+8);
-					adMyPromoAndroidID = configPart.Substring(i+8, j-(i+8));
+					j = alsPart.IndexOf("|", i+8);
+					adMyPromoAndroidID = alsPart.Substring(i+8, j-(i+8));
 				}
 			}
 		}
@@ -265,8 +265,8 @@ public class AdController : MonoBehaviour
 			adOpenGameShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			configPart = configText.Substring(i, j-i);
-			string[] networkEntries = configPart.Split(',');
+			alsPart = configText.Substring(i, j-i);
+			string[] networkEntries = alsPart.Split(',');
 			adOpenGameAdNetwork = new string[networkEntries.Length];
 			adOpenGameWeight = new int[networkEntries.Length];
 			for (j = 0; j < networkEntries.Length; j++)
@@ -286,8 +286,8 @@ public class AdController : MonoBehaviour
 			adMainMenuShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			configPart = configText.Substring(i, j-i);
-			string[] networkEntries = configPart.Split(',');
+			alsPart = configText.Substring(i, j-i);
+			string[] networkEntries = alsPart.Split(',');
 			adMainMenuAdNetwork = new string[networkEntries.Length];
 			adMainMenuWeight = new int[networkEntries.Length];
 			for (j = 0; j < networkEntries.Length; j++)
@@ -307,8 +307,8 @@ public class AdController : MonoBehaviour
 			adBetweenLevelsShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			configPart = configText.Substring(i, j-i);
-			string[] networkEntries = configPart.Split(',');
+			alsPart = configText.Substring(i, j-i);
+			string[] networkEntries = alsPart.Split(',');
 			adBetweenLevelsAdNetwork = new string[networkEntries.Length];
 			adBetweenLevelsWeight = new int[networkEntries.Length];
 			for (j = 0; j < networkEntries.Length; j++)
@@ -328,8 +328,8 @@ public class AdController : MonoBehaviour
 			adInGameShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			configPart = configText.Substring(i, j-i);
-			string[] networkEntries = configPart.Split(',');
+			alsPart = configText.Substring(i, j-i);
+			string[] networkEntries = alsPart.Split(',');
 			adInGameAdNetwork = new string[networkEntries.Length];
 			adInGameWeight = new int[networkEntries.Length];
 			for (j = 0; j < networkEntries.Length; j++)
@@ -349,8 +349,8 @@ public class AdController : MonoBehaviour
 			adGameOverShowAfter = System.Int32.Parse (configText.Substring(i, 1));
 			i++;
 			j = configText.IndexOf("||", i);
-			configPart = configText.Substring(i, j-i);
-			string[] networkEntries = configPart.Split(',');
+			alsPart = configText.Substring(i, j-i);
+			string[] networkEntries = alsPart.Split(',');
 			adGameOverAdNetwork = new string[networkEntries.Length];
 			adGameOverWeight = new int[networkEntries.Length];
 			for (j = 0; j < networkEntries.Length; j++)
